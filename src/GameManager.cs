@@ -1,6 +1,6 @@
 using DG.Tweening;
 using Nordarex;
-using Nordarex.Main;
+using static Nordarex.Main;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using Nordarex;
-using Nordarex.CommonSounds;
-using Nordarex.SocialData;
+using static Nordarex.CommonSounds;
+using static Nordarex.SocialData;
 using System.Collections;
 using UnityEngine;
 

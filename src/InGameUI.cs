@@ -86,6 +86,20 @@ public class InGameUI : UIBase
 
 	//---------------------------------------------------------------------
 
+	/// <summary>
+	/// The reverse of ShowWithAnim. Only the gray fade's rewind hides the screen.
+	/// </summary>
+	public void HideWithAnim(bool includeGrayFade = false)
+	{
+		m_hudFadeSeq.PlayBackwards();
+		if (includeGrayFade)
+		{
+			m_grayFadeTween.PlayBackwards();
+		}
+	}
+
+	//---------------------------------------------------------------------
+
 	public void SetScore(int score)
 	{
 		m_scoreText.text = score.ToString();

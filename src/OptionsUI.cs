@@ -51,7 +51,7 @@ public class OptionsUI : UIBase
         UpdateVolumeToggles();
         RemoveRestorePurchaseBtn(false);
 
-        if (Locator.GetDataManager().GetRemovedAds())
+        if ((Locator.GetDataManager() as GameDataManager).GetRemovedAds())
         {
             RemoveRemoveAdsBtn(false);
         }
@@ -107,7 +107,7 @@ public class OptionsUI : UIBase
     /// <summary>
     /// An inactive button means it was already removed, which makes repeat calls do nothing.
     /// </summary>
-    public void RemoveRemoveAdsBtn(bool animate)
+    public void RemoveRemoveAdsBtn(bool animate = true)
     {
         if (!m_removeAdsBtn.gameObject.activeSelf)
             return;
@@ -127,7 +127,7 @@ public class OptionsUI : UIBase
         }
     }
 
-    public void RemoveRestorePurchaseBtn(bool animate)
+    public void RemoveRestorePurchaseBtn(bool animate = true)
     {
         //always remove restore purchase btn
         if (animate)

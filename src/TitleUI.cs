@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using DG.Tweening;
+using Nordarex;
 
 /// <summary>
 /// Title screen with a fill-in title, a fading start button on a looping heartbeat pulse, and a

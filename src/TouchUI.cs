@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using DG.Tweening;
+using Nordarex;
 
 /// <summary>
 /// Pooled tap ripples at touch points. Each pooled object keeps its own reusable fade sequence,

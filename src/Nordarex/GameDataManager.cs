@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// These strings are the stored key names. Renaming one leaves existing saves under the old name.

@@ -32,10 +32,10 @@ namespace Nordarex
         /// playing. Only the matching callback runs, and all three must be non-null.
         /// </summary>
         public bool ShowVideoAd(
-            bool skippable,
-            Action onVideoAdFinished,
-            Action onVideoAdSkipped,
-            Action onVideoAdFailed)
+            bool isIntrusive,
+            Action onFinish,
+            Action onSkipped,
+            Action onFailed)
         {
             if (!IsVideoAdReady())
             {
@@ -51,12 +51,12 @@ namespace Nordarex
             m_isShowingVideoAd = true;
 
             // Each show replaces the callbacks of the previous one.
-            m_onVideoAdFinished = onVideoAdFinished;
-            m_onVideoAdSkipped = onVideoAdSkipped;
-            m_onVideoAdFailed = onVideoAdFailed;
+            m_onVideoAdFinished = onFinish;
+            m_onVideoAdSkipped = onSkipped;
+            m_onVideoAdFailed = onFailed;
 
             var options = new ShowOptions { resultCallback = OnVideoAdPlaybackEnded };
-            Advertisement.Show (skippable ? m_skippableAdPlacementID : m_rewardedAdPlacementID, options);
+            Advertisement.Show (isIntrusive ? m_skippableAdPlacementID : m_rewardedAdPlacementID, options);
 
             return true;
         }

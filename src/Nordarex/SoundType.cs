@@ -1,0 +1,9 @@
+namespace Nordarex
+{
+	public enum SoundType
+	{
+		Regular,
+		OneShot,
+		BGM
+	}
+}

@@ -1,0 +1,12 @@
+namespace Nordarex
+{
+    public abstract class UIManagerBase
+    {
+        protected bool m_isInitialized = false;
+
+        public virtual bool Initialize(bool enableFadeAnim)
+        {
+            return true;
+        }
+    }
+}
