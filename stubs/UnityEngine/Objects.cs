@@ -166,9 +166,9 @@ namespace UnityEngine
         {
             Transform old = transform;
             replacement.gameObject = this;
-            replacement.m_localPosition = old.m_localPosition;
-            replacement.m_localScale = old.m_localScale;
             replacement.m_parent = old.m_parent;
+            replacement.localPosition = old.localPosition;
+            replacement.m_localScale = old.m_localScale;
             replacement.m_children.AddRange(old.m_children);
             foreach (Transform child in old.m_children) child.m_parent = replacement;
             if (old.m_parent != null) old.m_parent.m_children[old.m_parent.m_children.IndexOf(old)] = replacement;

@@ -1,5 +1,7 @@
 // Stand-in for the game engine (not the engine itself): positions in the hierarchy, with no
-// rotation. World position = parent's position + parent's world scale x local position.
+// rotation. World position = parent's position + parent's world scale x local position. A rect
+// transform's local position is its anchor reference point in the parent's rect plus its
+// anchoredPosition.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -17,10 +19,16 @@ namespace UnityEngine
             set { SetParent(value); }
         }
 
-        public int childCount { get { return m_children.Count; } }
-        public Transform GetChild(int index) { return m_children[index]; }
+        public bool IsChildOf(Transform other)
+        {
+            for (Transform t = this; t != null; t = t.m_parent)
+            {
+                if (t == other) return true;
+            }
+            return false;
+        }
 
-        public Vector3 localPosition
+        public virtual Vector3 localPosition
         {
             get { return m_localPosition; }
             set { m_localPosition = value; }
@@ -39,8 +47,8 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get { return m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition); }
-            set { m_localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
+            get { return m_parent == null ? localPosition : m_parent.TransformPoint(localPosition); }
+            set { localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
         }
 
         public Vector3 TransformPoint(Vector3 point)
@@ -76,7 +84,7 @@ namespace UnityEngine
 
         internal virtual void CopyLayoutTo(Transform other)
         {
-            other.m_localPosition = m_localPosition;
+            other.localPosition = localPosition;
             other.m_localScale = m_localScale;
         }
     }
@@ -97,12 +105,31 @@ namespace UnityEngine
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
+        public Vector2 anchoredPosition;
+        private float m_z;
 
-        // The local x,y; the stand-in has no separate anchor reference point.
-        public Vector2 anchoredPosition
+        // The point in the parent's rect that anchoredPosition is measured from: the pivot's
+        // place in the anchors' box.
+        private Vector2 AnchorReference()
         {
-            get { return localPosition; }
-            set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
+            RectTransform parentRect = parent as RectTransform;
+            if (parentRect == null) return Vector2.zero;
+            Rect r = parentRect.rect;
+            return r.min + Vector2.Scale(r.size, anchorMin + Vector2.Scale(anchorMax - anchorMin, pivot));
+        }
+
+        public override Vector3 localPosition
+        {
+            get
+            {
+                Vector2 p = AnchorReference() + anchoredPosition;
+                return new Vector3(p.x, p.y, m_z);
+            }
+            set
+            {
+                anchoredPosition = (Vector2)value - AnchorReference();
+                m_z = value.z;
+            }
         }
 
         public Vector2 offsetMin
@@ -140,12 +167,14 @@ namespace UnityEngine
 
         internal override void CopyLayoutTo(Transform other)
         {
-            base.CopyLayoutTo(other);
             RectTransform rt = (RectTransform)other;
             rt.sizeDelta = sizeDelta;
             rt.anchorMin = anchorMin;
             rt.anchorMax = anchorMax;
             rt.pivot = pivot;
+            rt.anchoredPosition = anchoredPosition;
+            rt.m_z = m_z;
+            rt.m_localScale = m_localScale;
         }
     }
 }
