@@ -41,7 +41,8 @@ namespace Example
         public bool Click(string name)
         {
             if (!Scene.Buttons.TryGetValue(name, out Button button)) throw new ArgumentException("No button named " + name);
-            bool shown = button.gameObject.activeInHierarchy && button.transform.lossyScale.x > 0f;
+            bool shown = button.gameObject.activeInHierarchy && button.transform.lossyScale.x > 0f
+                && IsOnScreen(button.transform.position);
             if (shown)
             {
                 foreach (IPointerDownHandler handler in button.gameObject.GetComponentsInChildren<IPointerDownHandler>())

@@ -113,7 +113,7 @@ namespace Example
             trail.enabled = false;
             Set(scene.Trail, "m_trail", trail);
 
-            RectTransform cameraRect = Rect("GameCamera", root, new Vector2(0, 0), new Vector2(1280, 800));
+            RectTransform cameraRect = Stretch("GameCamera", root);
             scene.GameCamera = cameraRect.gameObject.AddComponent<Camera>();
             scene.GameCamera.orthographicSize = 400;
 
@@ -162,8 +162,9 @@ namespace Example
 
         private static OptionsUI BuildOptions(Scene scene)
         {
-            // Anchored to the right edge: the first group in view, the second one off screen.
-            RectTransform root = Screen("OptionsUI", scene.Canvas);
+            // At the right edge: the first group in view, the second one off screen.
+            RectTransform root = RightEdge("OptionsUI", scene.Canvas);
+            root.Hide();
             OptionsUI options = root.gameObject.AddComponent<OptionsUI>();
             Set(options, "m_uiRoot", root);
             RectTransform group1 = Rect("ButtonGroup1", root, new Vector2(-160, 0), new Vector2(260, 600), new Vector2(1, 0.5f));
@@ -200,7 +201,7 @@ namespace Example
             Set(credits, "m_creditsLabelText", Label("CreditsLabel", root, new Vector2(0, 250), "CREDITS"));
             Set(credits, "m_positionText", Label("Position", root, new Vector2(0, 60), ""));
             Set(credits, "m_nameText", Label("Name", root, new Vector2(0, -20), ""));
-            RectTransform group = Rect("ButtonGroup", root, new Vector2(-160, -300), new Vector2(260, 100), new Vector2(1, 0.5f));
+            RectTransform group = Rect("ButtonGroup", RightEdge("RightEdge", root), new Vector2(-160, -300), new Vector2(260, 100), new Vector2(1, 0.5f));
             Set(credits, "m_backBtn", Button(scene, "CreditsBack", group, Vector2.zero, new Vector2(240, 80), "BACK", credits.OnBackBtnClicked));
             Set(credits, "m_buttonGroup", group);
             Set(credits, "m_creditsContents", new[]
@@ -220,9 +221,14 @@ namespace Example
             Image grayFade = Graphic<Image>("GrayFade", root, Vector2.zero, Vector2.zero);
             Stretch(grayFade.rectTransform);
             Set(inGame, "m_grayFadeImage", grayFade);
-            Set(inGame, "m_scoreText", Label("Score", root, new Vector2(0, 330), "0"));
-            Set(inGame, "m_pauseBtn", Button(scene, "Pause", root, new Vector2(560, 330), new Vector2(100, 100), "II", inGame.OnPauseBtnClicked));
-            RectTransform tutorial = Rect("Tutorial", root, new Vector2(0, -250), new Vector2(800, 150));
+            Text score = Label("Score", root, new Vector2(0, -70), "0");
+            score.rectTransform.anchorMin = score.rectTransform.anchorMax = new Vector2(0.5f, 1);
+            Set(inGame, "m_scoreText", score);
+            Button pause = Button(scene, "Pause", root, new Vector2(-80, -70), new Vector2(100, 100), "II", inGame.OnPauseBtnClicked);
+            pause.GetComponent<RectTransform>().anchorMin = pause.GetComponent<RectTransform>().anchorMax = Vector2.one;
+            Set(inGame, "m_pauseBtn", pause);
+            RectTransform tutorial = Rect("Tutorial", root, new Vector2(40, 40), new Vector2(800, 150), Vector2.zero);
+            tutorial.pivot = Vector2.zero;
             tutorial.Hide();
             Set(inGame, "m_tutorialRT", tutorial);
             Set(inGame, "m_tutorialText1", Label("TutorialText1", tutorial, Vector2.zero, "TAP TO CHANGE THE TRAIL'S DIRECTION"));
@@ -242,21 +248,28 @@ namespace Example
             Set(results, "m_uiRoot", root);
             Set(results, "m_gameConstants", scene.Constants);
 
-            Image textPanel = Graphic<Image>("ResultTextPanel", root, new Vector2(-200, 0), new Vector2(700, 800));
+            // Landscape: the result texts in a full-height column, the buttons in a row along the
+            // bottom; ResultsUI swaps the two panels' anchors for portrait.
+            Image textPanel = Graphic<Image>("ResultTextPanel", root, Vector2.zero, new Vector2(900, 0));
+            textPanel.rectTransform.anchorMin = new Vector2(0.5f, 0);
+            textPanel.rectTransform.anchorMax = new Vector2(0.5f, 1);
             Set(results, "m_resultTextPanel", textPanel);
-            Set(results, "m_scoreText", Label("Score", textPanel.rectTransform, new Vector2(0, 40), "0"));
-            Set(results, "m_scoreFlavorText", Hidden(Label("ScoreFlavor", textPanel.rectTransform, new Vector2(0, 0), "")));
+            Set(results, "m_scoreText", Label("Score", textPanel.rectTransform, new Vector2(0, 60), "0"));
+            Set(results, "m_scoreFlavorText", Hidden(Label("ScoreFlavor", textPanel.rectTransform, new Vector2(0, 60), "")));
             Set(results, "m_highScoreFlavorText", Hidden(Label("HighScoreFlavor", textPanel.rectTransform, new Vector2(0, 250), "NEW RECORD!")));
-            Set(results, "m_highScoreText", Hidden(Label("HighScore", textPanel.rectTransform, new Vector2(0, -250), "YOU BEAT YOUR BEST")));
-            Set(results, "m_doctorsNeverRestText", Hidden(Label("DoctorsNeverRest", textPanel.rectTransform, new Vector2(0, 300), "DOCTORS NEVER REST")));
+            Set(results, "m_highScoreText", Hidden(Label("HighScore", textPanel.rectTransform, new Vector2(0, -120), "YOU BEAT YOUR BEST")));
+            Set(results, "m_doctorsNeverRestText", Hidden(Label("DoctorsNeverRest", textPanel.rectTransform, new Vector2(0, 320), "DOCTORS NEVER REST")));
 
-            Image buttonPanel = Graphic<Image>("ButtonPanel", root, new Vector2(400, 0), new Vector2(400, 800));
-            Button ad = Button(scene, "AdContinue", buttonPanel.rectTransform, new Vector2(0, 200), new Vector2(360, 100), "", results.OnAdContinueBtnClicked);
+            Image buttonPanel = Graphic<Image>("ButtonPanel", root, Vector2.zero, new Vector2(0, 180));
+            buttonPanel.rectTransform.anchorMin = Vector2.zero;
+            buttonPanel.rectTransform.anchorMax = new Vector2(1, 0);
+            buttonPanel.rectTransform.pivot = new Vector2(0.5f, 0);
+            Button ad = Button(scene, "AdContinue", buttonPanel.rectTransform, new Vector2(-300, -18), new Vector2(300, 100), "", results.OnAdContinueBtnClicked);
             Set(results, "m_buttonPanel", buttonPanel);
             Set(results, "m_adContinueBtn", ad);
             Set(results, "m_adContinueText", ad.GetComponentsInChildren<Text>()[0]);
-            Set(results, "m_tryAgainBtn", Button(scene, "TryAgain", buttonPanel.rectTransform, new Vector2(0, 50), new Vector2(360, 100), "TRY AGAIN", results.OnTryAgainBtnClicked));
-            Set(results, "m_returnToMainMenuBtn", Button(scene, "MainMenu", buttonPanel.rectTransform, new Vector2(0, -100), new Vector2(360, 100), "MAIN MENU", results.OnReturnToMainMenuBtnClicked));
+            Set(results, "m_tryAgainBtn", Button(scene, "TryAgain", buttonPanel.rectTransform, new Vector2(100, -18), new Vector2(300, 100), "TRY AGAIN", results.OnTryAgainBtnClicked));
+            Set(results, "m_returnToMainMenuBtn", Button(scene, "MainMenu", buttonPanel.rectTransform, new Vector2(420, -18), new Vector2(300, 100), "MAIN MENU", results.OnReturnToMainMenuBtnClicked));
 
             Dialog(scene, results, root, "share", "Share", "SHARE THE GAME WITH YOUR FRIENDS?", "SHARE", "NO THANKS", results.OnShareBtnClicked, results.OnNoShareBtnClicked);
             Dialog(scene, results, root, "rateGame", "Rate", "ENJOYING THE GAME? RATE IT!", "RATE", "NOT NOW", results.OnRateBtnClicked, results.OnNoRateBtnClicked);
@@ -318,6 +331,16 @@ namespace Example
             rt.anchorMax = Vector2.one;
             rt.sizeDelta = Vector2.zero;
             rt.anchoredPosition = Vector2.zero;
+            return rt;
+        }
+
+        // A full-height strip whose pivot is on the parent's right edge, so that the local x of
+        // what is anchored there is measured from that edge.
+        private static RectTransform RightEdge(string name, Transform parent)
+        {
+            RectTransform rt = Rect(name, parent, Vector2.zero, new Vector2(400, 0), new Vector2(1, 0));
+            rt.anchorMax = Vector2.one;
+            rt.pivot = new Vector2(1, 0.5f);
             return rt;
         }
 

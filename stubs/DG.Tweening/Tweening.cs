@@ -393,7 +393,7 @@ namespace DG.Tweening
                         nested.m_started = true;
                         nested.Startup();
                     }
-                    float local = Math.Min(to - item.start, item.Duration);
+                    float local = to >= end ? item.Duration : to - item.start;
                     nested.ApplyTime(nested.m_position, local, withCallbacks);
                     nested.m_position = local;
                     if (withCallbacks && to >= end) nested.Fire(nested.m_onComplete);
@@ -413,7 +413,7 @@ namespace DG.Tweening
                         continue;
                     }
                     if (!item.tween.m_started) continue;
-                    float local = Math.Max(0f, to - item.start);
+                    float local = to <= item.start ? 0f : to - item.start;
                     item.tween.ApplyTime(item.tween.m_position, local, withCallbacks);
                     item.tween.m_position = local;
                 }
