@@ -43,16 +43,17 @@ namespace Example
             if (!Scene.Buttons.TryGetValue(name, out Button button)) throw new ArgumentException("No button named " + name);
             bool shown = button.gameObject.activeInHierarchy && button.transform.lossyScale.x > 0f
                 && IsOnScreen(button.transform.position);
+            bool pressed = shown && button.interactable;
             if (shown)
             {
                 foreach (IPointerDownHandler handler in button.gameObject.GetComponentsInChildren<IPointerDownHandler>())
                 {
                     handler.OnPointerDown(new PointerEventData(null));
                 }
-                if (button.interactable) button.onClick.Invoke();
+                if (pressed) button.onClick.Invoke();
             }
             Frame();
-            return shown && button.interactable;
+            return pressed;
         }
 
         // Pointer down and up on the game area, and a touch at that screen point.

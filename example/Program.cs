@@ -35,7 +35,9 @@ namespace Example
         {
             switch (words[0])
             {
-                case "click": host.Click(words[1]); break;
+                case "click":
+                    if (!host.Click(words[1])) Console.WriteLine("(" + words[1] + " can't be pressed now)");
+                    break;
                 case "tap":
                     if (words.Length >= 3) host.Tap(Number(words[1]), Number(words[2]));
                     else host.Tap();
