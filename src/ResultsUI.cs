@@ -498,6 +498,9 @@ public class ResultsUI : UIBase
         m_regularResultTextFadeInSeq = DOTween.Sequence().Pause().SetAutoKill(false).OnPlay(() =>
         {
             m_scoreFlavorText.rectTransform.Show();
+            // The high-score texts stay shown from an earlier record round unless hidden here.
+            m_highScoreFlavorText.rectTransform.Hide();
+            m_highScoreText.rectTransform.Hide();
         });
         m_regularResultTextFadeInSeq.Join(m_scoreFlavorText.DOFade(0, m_fadeDuration).From());
         m_regularResultTextFadeInSeq.Join(m_scoreText.DOFade(0, m_fadeDuration).From());
@@ -745,6 +748,8 @@ public class ResultsUI : UIBase
 
     private void ShowShareDialog()
     {
+        // Rewind puts back the alpha that an earlier "no share" faded out.
+        m_shareFadeOutSeq.Rewind();
         m_shareOverlay.GetComponent<RectTransform>().Show();
         m_shareText.GetComponent<RectTransform>().Show();
         m_shareBtn.GetComponent<RectTransform>().Show();
@@ -753,6 +758,7 @@ public class ResultsUI : UIBase
 
     private void ShowRateGameDialog()
     {
+        m_rateGameFadeOutSeq.Rewind();
         m_rateGameOverlay.GetComponent<RectTransform>().Show();
         m_rateGameText.GetComponent<RectTransform>().Show();
         m_rateBtn.GetComponent<RectTransform>().Show();

@@ -228,6 +228,8 @@ namespace Tests
             Assert.True(Data.GetRemovedAds());
             Restart();
             Assert.True(Data.GetRemovedAds());
+            Scene.UIHandler.OnRestorePurchaseBtnClicked();
+            Assert.True(Data.GetRestoredPurchases());
         }
 
         [Fact]

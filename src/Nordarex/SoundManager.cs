@@ -161,6 +161,8 @@ namespace Nordarex
 				// m_activeSoundObjects while this foreach is iterating it and throw.
 				soundObject.Delete(true);
 			}
+			// The deleted objects leave the list once the loop is done.
+			m_activeSoundObjects.RemoveAll(so => includePersistent || !so.IsPersistent);
 		}
 
 		public bool IsPauseAll { get { return m_isPauseAll; } }

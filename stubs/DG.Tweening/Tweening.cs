@@ -181,9 +181,11 @@ namespace DG.Tweening
             m_position = 0f;
             m_completedLoops = 0;
             m_complete = false;
+            m_fresh = true;
+            if (wasAtStart) return;
             ApplyTime(from, 0f, false);
             m_fresh = true;
-            if (!wasAtStart) Fire(m_onRewind);
+            Fire(m_onRewind);
         }
 
         internal void DoComplete()
