@@ -144,9 +144,8 @@ namespace Example
 
         private static TitleUI BuildTitle(Scene scene)
         {
-            RectTransform root = Screen("TitleUI", scene.Canvas);
-            TitleUI title = root.gameObject.AddComponent<TitleUI>();
-            Set(title, "m_uiRoot", root);
+            TitleUI title = AddScreen<TitleUI>(Screen("TitleUI", scene.Canvas));
+            RectTransform root = (RectTransform)title.transform;
             Image titleImage = Graphic<Image>("TitleImage", root, new Vector2(0, 150), new Vector2(800, 200));
             titleImage.rectTransform.anchorMin = new Vector2(0, 0.5f);
             titleImage.rectTransform.anchorMax = new Vector2(1, 0.5f);
@@ -165,8 +164,7 @@ namespace Example
             // At the right edge: the first group in view, the second one off screen.
             RectTransform root = RightEdge("OptionsUI", scene.Canvas);
             root.Hide();
-            OptionsUI options = root.gameObject.AddComponent<OptionsUI>();
-            Set(options, "m_uiRoot", root);
+            OptionsUI options = AddScreen<OptionsUI>(root);
             RectTransform group1 = Rect("ButtonGroup1", root, new Vector2(-160, 0), new Vector2(260, 600), new Vector2(1, 0.5f));
             RectTransform group2 = Rect("ButtonGroup2", root, new Vector2(300, 0), new Vector2(260, 600), new Vector2(1, 0.5f));
             Button(scene, "Options", group1, new Vector2(0, 120), new Vector2(240, 80), "OPTIONS", options.OnOptionsBtnClicked);
@@ -194,9 +192,8 @@ namespace Example
 
         private static CreditsUI BuildCredits(Scene scene)
         {
-            RectTransform root = Screen("CreditsUI", scene.Canvas);
-            CreditsUI credits = root.gameObject.AddComponent<CreditsUI>();
-            Set(credits, "m_uiRoot", root);
+            CreditsUI credits = AddScreen<CreditsUI>(Screen("CreditsUI", scene.Canvas));
+            RectTransform root = (RectTransform)credits.transform;
             Set(credits, "m_creditsOverlay", Graphic<Image>("CreditsOverlay", root, Vector2.zero, new Vector2(1280, 800)));
             Set(credits, "m_creditsLabelText", Label("CreditsLabel", root, new Vector2(0, 250), "CREDITS"));
             Set(credits, "m_positionText", Label("Position", root, new Vector2(0, 60), ""));
@@ -215,9 +212,8 @@ namespace Example
 
         private static InGameUI BuildInGame(Scene scene)
         {
-            RectTransform root = Screen("InGameUI", scene.Canvas);
-            InGameUI inGame = root.gameObject.AddComponent<InGameUI>();
-            Set(inGame, "m_uiRoot", root);
+            InGameUI inGame = AddScreen<InGameUI>(Screen("InGameUI", scene.Canvas));
+            RectTransform root = (RectTransform)inGame.transform;
             Image grayFade = Graphic<Image>("GrayFade", root, Vector2.zero, Vector2.zero);
             Stretch(grayFade.rectTransform);
             Set(inGame, "m_grayFadeImage", grayFade);
@@ -243,9 +239,8 @@ namespace Example
 
         private static ResultsUI BuildResults(Scene scene)
         {
-            RectTransform root = Screen("ResultsUI", scene.Canvas);
-            ResultsUI results = root.gameObject.AddComponent<ResultsUI>();
-            Set(results, "m_uiRoot", root);
+            ResultsUI results = AddScreen<ResultsUI>(Screen("ResultsUI", scene.Canvas));
+            RectTransform root = (RectTransform)results.transform;
             Set(results, "m_gameConstants", scene.Constants);
 
             // Landscape: the result texts in a full-height column, the buttons in a row along the
@@ -299,8 +294,7 @@ namespace Example
         {
             RectTransform root = Screen("TouchUI", scene.Canvas);
             root.Show();
-            TouchUI touch = root.gameObject.AddComponent<TouchUI>();
-            Set(touch, "m_uiRoot", root);
+            TouchUI touch = AddScreen<TouchUI>(root);
             Image ripple = Graphic<Image>("TouchRipple", root, Vector2.zero, new Vector2(80, 80));
             ripple.gameObject.SetActive(false);
             Set(touch, "m_touchImage", ripple);
@@ -350,6 +344,13 @@ namespace Example
             RectTransform root = Stretch(name, canvas);
             root.Hide();
             return root;
+        }
+
+        private static T AddScreen<T>(RectTransform root) where T : UIBase
+        {
+            T screen = root.gameObject.AddComponent<T>();
+            Set(screen, "m_uiRoot", root);
+            return screen;
         }
 
         private static T Graphic<T>(string name, Transform parent, Vector2 pos, Vector2 size) where T : Graphic

@@ -540,31 +540,30 @@ namespace DG.Tweening
 
         public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
         {
-            return new Tweener(target, () => new Vector3(target.localPosition.x, 0f), v =>
-            {
-                Vector3 p = target.localPosition;
-                p.x = v.x;
-                target.localPosition = p;
-            }, new Vector3(endValue, 0f), duration);
+            return Move(target, true, 0, endValue, duration);
         }
 
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
         {
-            return new Tweener(target, () => new Vector3(target.localPosition.y, 0f), v =>
-            {
-                Vector3 p = target.localPosition;
-                p.y = v.x;
-                target.localPosition = p;
-            }, new Vector3(endValue, 0f), duration);
+            return Move(target, true, 1, endValue, duration);
         }
 
         public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false)
         {
-            return new Tweener(target, () => new Vector3(target.position.y, 0f), v =>
+            return Move(target, false, 1, endValue, duration);
+        }
+
+        // One axis (0 x, 1 y) of the local or world position.
+        private static Tweener Move(Transform target, bool local, int axis, float endValue, float duration)
+        {
+            Func<Vector3> get = () => local ? target.localPosition : target.position;
+            return new Tweener(target, () => new Vector3(axis == 0 ? get().x : get().y, 0f), v =>
             {
-                Vector3 p = target.position;
-                p.y = v.x;
-                target.position = p;
+                Vector3 p = get();
+                if (axis == 0) p.x = v.x;
+                else p.y = v.x;
+                if (local) target.localPosition = p;
+                else target.position = p;
             }, new Vector3(endValue, 0f), duration);
         }
 
