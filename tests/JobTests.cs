@@ -366,6 +366,10 @@ namespace Tests
             Assert.True(Playing("GameBGM"));
             sounds.DeleteAllSoundObjects();
             Assert.Empty(sounds.GetComponentsInChildren<SoundObject>());
+            sounds.PauseAllSounds(true);
+            sounds.PlayOneShot(CommonSounds.SFXID.UIButtonPress);
+            Host.Wait(0.5f);
+            Assert.False(Playing("UIButtonPress"));
         }
     }
 }

@@ -81,7 +81,7 @@ namespace Tests
         public void ResultsText_PluralFontSizeAndHighScore()
         {
             ResultsUI results = Screen<ResultsUI>();
-            var cases = new (int score, int best, string text, int size)[] { (1, 5, "SECOND", 210), (0, 5, "SECONDS", 210), (999, 0, "SECONDS", 210), (1000, 0, "SECONDS", 170), (12345, 0, "SECONDS", 130) };
+            var cases = new (int score, int best, string text, int size)[] { (999, 0, "SECONDS", 210), (1, 5, "SECOND", 210), (0, 5, "SECONDS", 210), (1000, 0, "SECONDS", 170), (12345, 0, "SECONDS", 130) };
             foreach (var c in cases)
             {
                 results.ShowWithAnim(c.score, c.best, false, 1, 1, true);
