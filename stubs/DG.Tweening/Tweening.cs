@@ -86,6 +86,13 @@ namespace DG.Tweening
 
         internal virtual void Startup() { }
 
+        internal void EnsureStarted()
+        {
+            if (m_started) return;
+            m_started = true;
+            Startup();
+        }
+
         // Puts the tween at position 'to' within its loop, coming from 'from'.
         internal abstract void ApplyTime(float from, float to, bool withCallbacks);
 
@@ -110,11 +117,7 @@ namespace DG.Tweening
                 Fire(m_onPlay);
                 if (m_killed || !m_isPlaying) return;
             }
-            if (!m_started)
-            {
-                m_started = true;
-                Startup();
-            }
+            EnsureStarted();
             if (isBackwards) StepBackward(deltaTime);
             else StepForward(deltaTime);
         }
@@ -181,21 +184,15 @@ namespace DG.Tweening
             m_position = 0f;
             m_completedLoops = 0;
             m_complete = false;
+            if (!wasAtStart) ApplyTime(from, 0f, false);
             m_fresh = true;
-            if (wasAtStart) return;
-            ApplyTime(from, 0f, false);
-            m_fresh = true;
-            Fire(m_onRewind);
+            if (!wasAtStart) Fire(m_onRewind);
         }
 
         internal void DoComplete()
         {
             if (m_loops == -1 || m_complete) return;
-            if (!m_started)
-            {
-                m_started = true;
-                Startup();
-            }
+            EnsureStarted();
             float from = m_position;
             m_position = m_duration;
             m_completedLoops = Math.Max(0, m_loops - 1);
@@ -211,11 +208,7 @@ namespace DG.Tweening
 
         internal void DoGoto(float time, bool andPlay)
         {
-            if (!m_started)
-            {
-                m_started = true;
-                Startup();
-            }
+            EnsureStarted();
             float total = m_loops == -1 ? float.MaxValue : m_duration * m_loops;
             time = Mathf.Clamp(time, 0f, total);
             int loop = m_duration > 0f ? Math.Min((int)(time / m_duration), m_loops == -1 ? int.MaxValue : m_loops - 1) : 0;
@@ -390,11 +383,7 @@ namespace DG.Tweening
                         continue;
                     }
                     Tween nested = item.tween;
-                    if (!nested.m_started)
-                    {
-                        nested.m_started = true;
-                        nested.Startup();
-                    }
+                    nested.EnsureStarted();
                     float local = to >= end ? item.Duration : to - item.start;
                     nested.ApplyTime(nested.m_position, local, withCallbacks);
                     nested.m_position = local;

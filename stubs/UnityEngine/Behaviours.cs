@@ -127,7 +127,6 @@ namespace UnityEngine
             switch (m_waitingOn)
             {
                 case WaitForSeconds w: return Time.time < w.m_until;
-                case WaitForSecondsRealtime r: return Time.realtimeSinceStartup < r.m_until;
                 case CustomYieldInstruction c: return c.keepWaiting;
                 case Coroutine other: return !other.m_done;
                 default: return false;
