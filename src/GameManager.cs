@@ -293,8 +293,9 @@ public class GameManager : MonoBehaviour
             gateLowPos += diff;
         }
 
-        // y = 0f is the default position for top ECG line
-        float ecgUpperPos = (1f - gateHighPos) * m_distBetweenECGLevels * 1.2f;
+        // y = 0f is the default position for top ECG line. Its trough, the gate's top, dips 0.8 of
+        // its amplitude (see GenerateBeatSequence), so the amplitude is the depth divided by 0.8.
+        float ecgUpperPos = (1f - gateHighPos) * m_distBetweenECGLevels / 0.8f;
         float ecgLowerPos = gateLowPos * m_distBetweenECGLevels;
         float bpm = UnityEngine.Random.Range(m_bpmRange.x, m_bpmRange.y);
         float gateTimeOffset = m_upperHBGenerator.GetPeakToTroughTime(bpm);

@@ -143,7 +143,7 @@ public class HeartbeatGenerator : MonoBehaviour {
         }
 
         // Walks backwards so RemoveAt does not shift indices still to be visited.
-        for (int i = latestDeletableIndex - 1; i >= 0; i--) {
+        for (int i = latestDeletableIndex - 2; i >= 0; i--) {
             m_onEndPointRemoved(m_endPoints[i]);
             m_endPoints.RemoveAt(i);
         }
@@ -350,12 +350,12 @@ public class HeartbeatGenerator : MonoBehaviour {
     }
 
     /// <summary>
-    /// Finishes any running flatline tween before hiding it so a pending OnComplete does not move
-    /// it again after reset.
+    /// Kills any running flatline tween, without completing it, before hiding it so a pending
+    /// OnComplete does not move it again after reset.
     /// </summary>
     private void DisableFlatlineTrail() {
         m_flatlineRenderer.positionCount = 0;
-        m_flatlineRoot.DOComplete();
+        m_flatlineRoot.DOKill();
         m_flatlineRoot.gameObject.SetActive(false);
 
         m_flatlineRoot.localPosition = Vector3.zero;

@@ -254,6 +254,9 @@ public class ResultsUI : UIBase
         m_scoreFlavorText.text = m_scoreFlavorTextStr + (score != 1 ? "S" : string.Empty);
         m_adContinueText.text = showDoctorsNeverRest ? AdContinueDoctorsNeverRestString : AdContinueRegularString;
         m_allowAdContinue = allowAdContinue;
+        // The high-score texts stay shown from an earlier record round until a record shows them.
+        m_highScoreFlavorText.rectTransform.Hide();
+        m_highScoreText.rectTransform.Hide();
 
         if (showDoctorsNeverRest)
         {
@@ -498,9 +501,6 @@ public class ResultsUI : UIBase
         m_regularResultTextFadeInSeq = DOTween.Sequence().Pause().SetAutoKill(false).OnPlay(() =>
         {
             m_scoreFlavorText.rectTransform.Show();
-            // The high-score texts stay shown from an earlier record round unless hidden here.
-            m_highScoreFlavorText.rectTransform.Hide();
-            m_highScoreText.rectTransform.Hide();
         });
         m_regularResultTextFadeInSeq.Join(m_scoreFlavorText.DOFade(0, m_fadeDuration).From());
         m_regularResultTextFadeInSeq.Join(m_scoreText.DOFade(0, m_fadeDuration).From());
@@ -668,7 +668,7 @@ public class ResultsUI : UIBase
 
     private void CheckShowIntrusiveAd()
     {
-        if (m_showIntrusiveAd && IsAdAvailable)
+        if (m_showIntrusiveAd && Locator.GetAdManager().IsVideoAdReady(isIntrusive: true))
         {
             Locator.GetAdManager().ShowVideoAd(
                 isIntrusive: true,

@@ -177,7 +177,9 @@ public class TitleUI : UIBase
         m_startHeartbeatSeq = DOTween.Sequence().Pause().SetAutoKill(false).SetLoops(-1);
         m_startHeartbeatSeq.Join(m_startBtnImage.rectTransform.DOPunchScale(Vector3.one * m_s1Scale, m_s1Duration, 0, 0f));
         m_startHeartbeatSeq.Append(m_startBtnImage.rectTransform.DOPunchScale(Vector3.one * m_s2Scale, m_s2Duration, 0, 0f));
-        m_startHeartbeatSeq.AppendInterval(60f / m_bpm - m_s1Duration - m_s2Duration);
+        // The rest of the beat follows the pair; a pair longer than a beat gets no pause, since a
+        // negative one would cut the second punch short at every loop.
+        m_startHeartbeatSeq.AppendInterval(Mathf.Max(0f, 60f / m_bpm - m_s1Duration - m_s2Duration));
 
         // Create title highlight animation
         float highlightEnd = -1f * m_titleHighlight.rectTransform.anchoredPosition.x;

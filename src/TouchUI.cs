@@ -88,6 +88,15 @@ public class TouchUI : UIBase
 
     }
 
+    // The effects' sequences are not auto-killed, so they go with this UI.
+    private void OnDestroy()
+    {
+        foreach (Sequence touchSeq in m_touchAnimDict.Values)
+        {
+            touchSeq.Kill();
+        }
+    }
+
     void InitAnimPool()
     {
         m_touchEffectPool = m_uiRoot.gameObject.AddComponentNoDupe<Nordarex.GOPool>();

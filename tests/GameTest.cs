@@ -28,6 +28,7 @@ namespace Tests
         {
             Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", m_prefsFile);
             Advertisement.StandInReady = true;
+            Advertisement.StandInNotReadyPlacements.Clear();
             Advertisement.StandInNextResult = ShowResult.Finished;
             FB.StandInNextAnswer = FB.StandInAnswer.Posted;
             UnityEngine.Random.InitState(3);

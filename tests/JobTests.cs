@@ -22,6 +22,15 @@ namespace Tests
             Assert.True(Playing("GameBGM"));
             Assert.False(Data.GetFirstRun());
             Assert.Equal(SceneUIHandler.UIScreens.Title, Scene.UIHandler.ActiveUIScreen);
+            // The start button's pulse runs smoothly from loop to loop.
+            Transform pulse = ((Image)Field(Screen<TitleUI>(), "m_startBtnImage")).transform;
+            float last = pulse.localScale.x, jump = 0f;
+            for (int i = 0; i < 120; i++, last = pulse.localScale.x)
+            {
+                Host.Frame();
+                jump = Math.Max(jump, Math.Abs(pulse.localScale.x - last));
+            }
+            Assert.True(jump < 0.1f, "pulse jumped by " + jump);
         }
 
         [Fact]
@@ -29,6 +38,7 @@ namespace Tests
         {
             StartRound();
             Assert.False(Screen<TitleUI>().IsShown);
+            Assert.Equal(0f, ((Image)Field(Screen<TitleUI>(), "m_titleImage")).fillAmount);
             Assert.True(Seen("InGameUI", "TAP TO CHANGE"));
             Assert.True(Scene.UpperLine.EndPoints.Count > 2 && Scene.LowerLine.EndPoints.Count > 2);
             float y = Scene.Trail.CurTrailPos.y;

@@ -13,11 +13,12 @@ namespace Tests
     {
         private const float LineGap = 240f;
 
-        // The gate that SetUpNextBeatCycles planned, read back from the two lines' amplitudes.
+        // The gate that SetUpNextBeatCycles planned, read back from the lower line's peak (its
+        // amplitude) and the upper line's trough (0.8 of its amplitude).
         private (float low, float high) PlanGate(int gatesPassed)
         {
             Call(Scene.GameManager, "SetUpNextBeatCycles", gatesPassed);
-            return (Scene.LowerLine.Amplitude / LineGap, 1f - Scene.UpperLine.Amplitude / (LineGap * 1.2f));
+            return (Scene.LowerLine.Amplitude / LineGap, 1f - 0.8f * Scene.UpperLine.Amplitude / LineGap);
         }
 
         [Fact]
@@ -51,9 +52,20 @@ namespace Tests
             Scene.UpperLine.TrimEndPoints(100f);
             Assert.Equal(5, points.Count);
             Scene.UpperLine.TrimEndPoints(25f);
-            Assert.Equal(new[] { 20f, 30f, 40f }, points.Select(p => p.x));
+            Assert.Equal(new[] { 10f, 20f, 30f, 40f }, points.Select(p => p.x));
             Scene.UpperLine.TrimEndPoints(25f);
-            Assert.Equal(3, points.Count);
+            Assert.Equal(4, points.Count);
+        }
+
+        [Fact]
+        public void Flatline_BeatsResumedDuringItsEaseLeaveTheTrailAtRest()
+        {
+            StartRound();
+            Scene.UpperLine.InduceFlatline(0.1f, Scene.Constants.HorizontalSpeed);
+            Scene.UpperLine.ResumeBeats();
+            Host.Wait(1f);
+            Transform flatlineRoot = Scene.UpperLine.GetComponentsInChildren<Transform>(true).Single(t => t.name == "FlatlineRoot");
+            Assert.Equal(Vector3.zero, flatlineRoot.localPosition);
         }
 
         [Fact]
@@ -92,6 +104,9 @@ namespace Tests
                 results.HideWithAnim();
                 Host.Wait(1f);
             }
+            results.ShowWithAnim(0, 5, true, 1, 1, true);
+            Host.Wait(1.5f);
+            Assert.True(Seen("ResultsUI", "DOCTORS NEVER REST") && !Seen("ResultsUI", "NEW RECORD!"));
         }
 
         [Fact]
@@ -145,6 +160,12 @@ namespace Tests
             Assert.Equal(1, Offer(ShowResult.Failed));
             Assert.Equal(2, GameData.IntrusiveAdCountToday);
             Assert.Equal(0, Offer(ShowResult.Finished, false));
+            // The skippable placement's own readiness decides, not the rewarded one's.
+            Advertisement.StandInNotReadyPlacements.Add("video");
+            Assert.Equal(0, Offer(ShowResult.Finished));
+            Advertisement.StandInNotReadyPlacements.Clear();
+            Advertisement.StandInNotReadyPlacements.Add("rewardedVideo");
+            Assert.Equal(1, Offer(ShowResult.Finished));
             GameData.IntrusiveAdCountToday = Scene.Constants.MaxIntrusiveAdsPerDay;
             Assert.Equal(0, Offer(ShowResult.Finished));
             GameData.IntrusiveAdCountToday = 0;
@@ -186,6 +207,16 @@ namespace Tests
             WaitForResults();
             Assert.False(Seen("ResultsUI", "Watch Ad"));
             Assert.False(Host.Click("AdContinue"));
+        }
+
+        [Fact]
+        public void Screens_HiddenTwiceShowAgainAtTheirWidth()
+        {
+            TouchUI touch = Screen<TouchUI>();
+            touch.Hide();
+            touch.Hide();
+            touch.Show();
+            Assert.True(touch.IsShown);
         }
 
         [Fact]

@@ -32,8 +32,12 @@ namespace Nordarex
 
 		public virtual void Hide()
 		{
-			// The scale x is saved before hiding so the next Show restores the same width.
-			m_normalScaleX = m_uiRoot.localScale.x;
+			// The scale x is saved before hiding so the next Show restores the same width; a root
+			// that is already hidden keeps the width saved before.
+			if (IsShown)
+			{
+				m_normalScaleX = m_uiRoot.localScale.x;
+			}
 			m_uiRoot.Hide();
 				
 			if (m_onHideUI != null)

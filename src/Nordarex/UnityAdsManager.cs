@@ -28,8 +28,8 @@ namespace Nordarex
         }
 
         /// <summary>
-        /// Returns false without calling any callback when no ad is ready or one is already
-        /// playing. Only the matching callback runs, and all three must be non-null.
+        /// Returns false without calling any callback when the requested placement has no ad ready
+        /// or one is already playing. Only the matching callback runs, and all three must be non-null.
         /// </summary>
         public bool ShowVideoAd(
             bool isIntrusive,
@@ -37,7 +37,7 @@ namespace Nordarex
             Action onSkipped,
             Action onFailed)
         {
-            if (!IsVideoAdReady())
+            if (!IsVideoAdReady(isIntrusive))
             {
                 return false;
             }
@@ -61,9 +61,9 @@ namespace Nordarex
             return true;
         }
 
-        public bool IsVideoAdReady()
+        public bool IsVideoAdReady(bool isIntrusive = false)
         {
-            return Advertisement.IsReady (m_rewardedAdPlacementID);
+            return Advertisement.IsReady (isIntrusive ? m_skippableAdPlacementID : m_rewardedAdPlacementID);
         }
 
         // Implement a function for acting on the value of the callback.

@@ -1,6 +1,8 @@
 // Stand-in for the ad service (not the real one): an ad is always ready and Show prints the
-// placement and reports Finished; a test can set the readiness and the next result.
+// placement and reports Finished; a test can set the readiness (of all or of single placements)
+// and the next result.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine.Advertisements
 {
@@ -16,7 +18,9 @@ namespace UnityEngine.Advertisements
         public static bool StandInReady = true;
         public static ShowResult StandInNextResult = ShowResult.Finished;
 
-        public static bool IsReady(string placementId) { return StandInReady; }
+        public static readonly HashSet<string> StandInNotReadyPlacements = new HashSet<string>();
+
+        public static bool IsReady(string placementId) { return StandInReady && !StandInNotReadyPlacements.Contains(placementId); }
 
         public static void Show(string placementId, ShowOptions showOptions)
         {
