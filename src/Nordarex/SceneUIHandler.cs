@@ -78,7 +78,7 @@ namespace Nordarex
         {
             // Main must already be provided to Locator, or this cast and the event subscription
             // below throw.
-            bool isLandscape = (Locator.GetMain() as Main).IsLandscape;
+            bool isLandscape = Locator.GetMain().IsLandscape;
             // Init UI elements
             m_titleUI.Initialize(() => { PushToUIScreenStack(SceneUIHandler.UIScreens.Title); },
                                  () => { PopUIScreenStack(); },
@@ -109,7 +109,7 @@ namespace Nordarex
                                     OnPurchaseCompleted,
                                     OnPurchaseFailed);
 
-            (Locator.GetMain() as Main).ScreenOrientationChanged += OnScreenOrientationChanged;
+            Locator.GetMain().ScreenOrientationChanged += OnScreenOrientationChanged;
             // Sets the landscape reference resolution first, then swaps it if the device starts in
             // portrait.
             InitOrientationSettings(isLandscape);
@@ -261,7 +261,7 @@ namespace Nordarex
         public void OnRemoveAdsBtnClicked()
         {
             // This product ID must match the one checked in OnPurchaseCompleted.
-            m_iapManager.BuyProduct("remove_ads");
+            m_iapManager.BuyProduct(UnityIAPManager.RemoveAdsProductID);
         }
 
         public void OnRestorePurchaseBtnClicked()
@@ -349,7 +349,7 @@ namespace Nordarex
 
             switch (itemID)
             {
-                case "remove_ads":
+                case UnityIAPManager.RemoveAdsProductID:
                     m_optionsUI.RemoveRemoveAdsBtn();
                     gameDataManager.SetRemovedAds();
                     break;
