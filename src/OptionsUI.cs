@@ -178,18 +178,18 @@ public class OptionsUI : UIBase
 
         // The muted state is read before the change, so it picks the new volume and the label
         // shows the state after the toggle: muted turns ON.
-        bool m = soundMgr.AreBGMMuted();
-        soundMgr.SetBGMVolume(m ? 1 : -80);
-        m_bgmText.text = "BGM: " +  (m ? "ON" : "OFF");
+        bool isMuted = soundMgr.AreBGMMuted();
+        soundMgr.SetBGMVolume(isMuted ? SoundManager.NormalVolume : SoundManager.MutedVolume);
+        m_bgmText.text = "BGM: " +  (isMuted ? "ON" : "OFF");
     }
 
     public void OnSFXBtnClicked()
     {
         var soundMgr = Locator.GetSoundManager();
 
-        bool m = soundMgr.AreSFXMuted();
-        soundMgr.SetSFXVolume(m ? 1 : -80);
-        m_sfxText.text = "SFX: " +  (m ? "ON" : "OFF");
+        bool isMuted = soundMgr.AreSFXMuted();
+        soundMgr.SetSFXVolume(isMuted ? SoundManager.NormalVolume : SoundManager.MutedVolume);
+        m_sfxText.text = "SFX: " +  (isMuted ? "ON" : "OFF");
     }
 
     public void OnLeaderboardsBtnClicked()
