@@ -323,8 +323,7 @@ public class HeartbeatGenerator : MonoBehaviour {
         }
         else {
             for (int i = 1; i < m_maxSegments; i++) {
-                var v = m_lineRenderer.GetPosition(i);
-                m_lineRenderer.SetPosition(i - 1, v);
+                m_lineRenderer.SetPosition(i - 1, m_lineRenderer.GetPosition(i));
             }
         }
 

@@ -65,9 +65,9 @@ public partial class PlayerTrailHandler : MonoBehaviour {
 
     public void SetTrailSpeed(float horizontalSpeed, float verticalSpeed) {
         m_horizontalSpeed = horizontalSpeed;
-        var c = new Vector2(horizontalSpeed, verticalSpeed);
-        m_diagonalSpeed = c.magnitude;
-        m_diagonalMoveVec = c.normalized;
+        var velocity = new Vector2(horizontalSpeed, verticalSpeed);
+        m_diagonalSpeed = velocity.magnitude;
+        m_diagonalMoveVec = velocity.normalized;
     }
 
     public void StartMoveUp() {

@@ -213,9 +213,9 @@ namespace Nordarex
 			UpdateBGMFade();
 		}
 
-		protected SoundObject PlayOneShotInternal(AudioClip soundID, Vector3 pos)
+		protected SoundObject PlayOneShotInternal(AudioClip clip, Vector3 pos)
 		{
-			SoundObject soundObject = CreateSoundObject(soundID, SoundType.OneShot);
+			SoundObject soundObject = CreateSoundObject(clip, SoundType.OneShot);
 			// The position is set before Play so the sound starts at pos.
 			soundObject.transform.position = pos;
 			soundObject.AudioSource.Play();

@@ -200,12 +200,12 @@ namespace Nordarex
         /// <summary>
         /// Callback when Purchase fails on Android/iOS.
         /// </summary>
-        public void OnPurchaseFailed (Product i, PurchaseFailureReason p)
+        public void OnPurchaseFailed (Product product, PurchaseFailureReason failureReason)
         {
-            DebugUtils.LogWarning("Purchase of product " + i.metadata.localizedTitle + " failed with reason " + p);
+            DebugUtils.LogWarning("Purchase of product " + product.metadata.localizedTitle + " failed with reason " + failureReason);
             // Passes the internal product ID, then the reason's enum name, matching the
             // (productID, reason) order.
-            m_onPurchaseFailed(i.definition.id, p + "");
+            m_onPurchaseFailed(product.definition.id, failureReason + "");
         }
 
         /// <summary>
