@@ -76,7 +76,7 @@ namespace Nordarex
 
         public void Initialize()
         {
-            // Main must already be provided to Locator, or this cast and the event subscription
+            // Main must already be provided to Locator, or this read and the event subscription
             // below throw.
             bool isLandscape = Locator.GetMain().IsLandscape;
             // Init UI elements
